@@ -138,6 +138,7 @@ namespace qualalor
 
 				//シリアライズするオブジェクトのクラスを指定して、XmlSerializer作成
 				StreamWriter sw = new StreamWriter(Path.GetDirectoryName(fileName) + "\\" + Path.GetFileName(fileName), true);
+				sw.NewLine = "\r\n";
 				XmlSerializer serializer = new XmlSerializer(typeof(ArrayList), types);
 
 				// The leading newline is the byte BESTLoad drops when it cuts out the part before

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Class1 = qualalor.BestBridge;
 
 namespace qualalor
 {
