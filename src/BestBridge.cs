@@ -2039,6 +2039,7 @@ namespace qualalor
         }
         
         private static void WritePipeLog (string message) {	// VBのデバッグ表示が見る気がしない。
+        	Debug.WriteLine(message);
         }
 	}
 	
