@@ -32,7 +32,7 @@ namespace qualalor
 			return streamEncoding.GetString(inBuffer, 0, read);
 		}
 
-		// The length prefix holds at most 65535 bytes; a longer string is cut there.
+		// The length prefix holds at most 65535; a longer string is cut at 65534 bytes, a whole character.
 		public void WriteString(string outString) {
 			byte[] outBuffer = streamEncoding.GetBytes(outString);
 			int len = Math.Min(outBuffer.Length, UInt16.MaxValue - 1);
