@@ -1301,7 +1301,9 @@ namespace qualalor
 				// Returns 0 also when no slot matches hWnd, and nothing is written then.
 				for (int idx = 0; idx < MAX_CHILD; idx++) {
 					if (hWnd == TransData[idx].hWnd) {
-						BESTSave(null, bestPath, TransData[idx].GenRec, TransData[idx].WakRec, TransData[idx].WakbRec, TransData[idx].fileInfo);
+						if (0 > BESTSave(null, bestPath, TransData[idx].GenRec, TransData[idx].WakRec, TransData[idx].WakbRec, TransData[idx].fileInfo)) {
+							return -1;
+						}
 						break;
 					}
 				}

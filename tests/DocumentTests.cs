@@ -32,6 +32,7 @@ public class DocumentTests
 		string saved = Path.Combine(Host.Dir, "saved.best");
 		File.WriteAllText(saved, "braille 1\r\nbraille 2\r\n");
 		Assert.Equal(0, BestBridge.SaveBEST(Wnd, Host.Name(saved)));
+		Assert.Equal(-1, BestBridge.SaveBEST(Wnd, Host.Name(Path.Combine(Host.Dir, "none", "saved.best"))));
 
 		var before = Host.Slot(Wnd);
 		Assert.Equal("", Host.Open(saved, (IntPtr)202));
