@@ -1081,6 +1081,7 @@ namespace qualalor
 				int curDanrakuC = curDanraku;
 				if (3 == crMode) {		// 下の行を削除する
 					curDanraku++;
+					if (TransData[index].lstBesPos.Count <= curDanraku) return false;
 					curDanrakuC++;			//段落番号の削除では、curDanraku=減ったあとの配列への添字は維持したいが
 				}							// Genbun配列の削除のためにはcurDanraku=残したほうの添字 が必要となる。
 				

@@ -118,6 +118,7 @@ public class DocumentTests
 		Assert.Equal(new List<string> { "Second line." }, Host.Slot(Wnd).GenRec);
 		Assert.Equal(new List<string> { "head", "wak 2" }, Host.Slot(Wnd).WakRec);
 		Assert.Equal(new List<string> { "1\t0\t0\tSecond line.\t1\t9999\t12\t" }, Host.Slot(Wnd).WakbRec);
+		Assert.False(BestBridge.ChangeTransBesDelete(Wnd, 0, 0, 3));
 	}
 
 	[Fact]
