@@ -1078,7 +1078,7 @@ namespace qualalor
 			
 			if (2 <= crMode) {			// 全行に渡る行削除
 				// 行全体を削除する
-				int curDanrakuC = curDanraku;
+				int curDanrakuC = m_curDanraku - 1;
 				if (3 == crMode) {		// 下の行を削除する
 					curDanraku++;
 					if (TransData[index].lstBesPos.Count <= curDanraku) return false;

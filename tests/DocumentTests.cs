@@ -119,6 +119,14 @@ public class DocumentTests
 		Assert.Equal(new List<string> { "head", "wak 2" }, Host.Slot(Wnd).WakRec);
 		Assert.Equal(new List<string> { "1\t0\t0\tSecond line.\t1\t9999\t12\t" }, Host.Slot(Wnd).WakbRec);
 		Assert.False(BestBridge.ChangeTransBesDelete(Wnd, 0, 0, 3));
+
+		// The first paragraph spans two lines: deleting the third line removes the second paragraph.
+		var split = new List<string> { "1\t0\t0\tHello \t1\t9999\t6\t", "1\t0\t6\tworld.\t1\t9999\t12\t", "2\t0\t0\tSecond line.\t2\t9999\t12\t" };
+		Host.Open(Host.Write("split", wakbRec: split), Wnd);
+		Assert.True(BestBridge.ChangeTransBesDelete(Wnd, 2, 0, 2));
+		Assert.Equal(new List<string> { "Hello world." }, Host.Slot(Wnd).GenRec);
+		Assert.Equal(new List<string> { "head", "wak 1" }, Host.Slot(Wnd).WakRec);
+		Assert.Equal(split.GetRange(0, 2), Host.Slot(Wnd).WakbRec);
 	}
 
 	[Fact]
