@@ -22,6 +22,9 @@ namespace qualalor
 		public static bool isGenbunStop = false;
 		public static int TTBProcId = 0;
 		public static IntPtr BesWnd = IntPtr.Zero;
+		// The strings last returned by OpenBEST and GetGenbun, pinned until the next call.
+		private static GCHandle besxHandle;
+		private static GCHandle genbunHandle;
 		
 		//Beswinのウインドウ構成を構造体の配列にする。
 		//この構造体の配列は、標準出力には提供などをBesWinと1対1で対応させるために使用する。
@@ -1397,10 +1400,13 @@ namespace qualalor
 			}
 
 			// Pinvoke経由でbes情報を取得するためトラブル回避用
-			GCHandle gcHandle = GCHandle.Alloc(stringBuilder, GCHandleType.Pinned);
+			if (besxHandle.IsAllocated) {
+				besxHandle.Free();
+			}
+			besxHandle = GCHandle.Alloc(stringBuilder, GCHandleType.Pinned);
 			// The string is the temporary .~besx path when the file had a %BESX% section, and
-			// empty otherwise. Pinning keeps its address fixed for the caller.
-			return gcHandle.AddrOfPinnedObject();
+			// empty otherwise. Pinning keeps its address fixed for the caller until the next call.
+			return besxHandle.AddrOfPinnedObject();
 		}
 
 		public static int OpenMainWnd(IntPtr BESNamePtr, IntPtr hWnd) {
@@ -1842,7 +1848,6 @@ namespace qualalor
 			string strGenbun = string.Empty;
 			string strEtc = string.Empty;
 			
-			GCHandle gcHandle;
 			try {
 				int k = 0;
 				int l = 0;
@@ -1930,9 +1935,12 @@ namespace qualalor
 			}
 			
 			// Pinvoke経由でbes情報を取得するためトラブル回避用
-			gcHandle = GCHandle.Alloc(strGenbun + strEtc, GCHandleType.Pinned);
+			if (genbunHandle.IsAllocated) {
+				genbunHandle.Free();
+			}
+			genbunHandle = GCHandle.Alloc(strGenbun + strEtc, GCHandleType.Pinned);
 			// An exception during the lookup still returns whatever text was built so far.
-			return gcHandle.AddrOfPinnedObject();
+			return genbunHandle.AddrOfPinnedObject();
 		}
 		
 		public static void Proc_Exited(object sender, System.EventArgs e) {
