@@ -140,18 +140,18 @@ namespace qualalor
 					new Type[] {typeof(FileInfo), typeof(TxtFile), typeof(WakFile), typeof(WakbFile)};
 
 				//シリアライズするオブジェクトのクラスを指定して、XmlSerializer作成
-				StreamWriter sw = new StreamWriter(Path.GetDirectoryName(fileName) + "\\" + Path.GetFileName(fileName), true);
-				sw.NewLine = "\r\n";
-				XmlSerializer serializer = new XmlSerializer(typeof(ArrayList), types);
+				using (StreamWriter sw = new StreamWriter(Path.GetDirectoryName(fileName) + "\\" + Path.GetFileName(fileName), true)) {
+					sw.NewLine = "\r\n";
+					XmlSerializer serializer = new XmlSerializer(typeof(ArrayList), types);
 
-				// The leading newline is the byte BESTLoad drops when it cuts out the part before
-				// the header.
-				sw.Write("\n%BEST%" + BEST_VERSION + "\n");
-				serializer.Serialize(sw, added);
+					// The leading newline is the byte BESTLoad drops when it cuts out the part before
+					// the header.
+					sw.Write("\n%BEST%" + BEST_VERSION + "\n");
+					serializer.Serialize(sw, added);
 
-				//閉じる
-				sw.Close();
-				sw.Dispose();
+					//閉じる
+					sw.Close();
+				}
 			}
 			catch {
 				return -1;
@@ -384,16 +384,17 @@ namespace qualalor
 					new Type[] {typeof(FileInfo), typeof(TxtFile), typeof(WakFile), typeof(WakbFile)};
 			
 				//シリアライズするオブジェクトのクラスを指定して、XmlSerializer作成
-				StreamReader sr = new StreamReader(fileName);
-				XmlSerializer serializer =
-					new XmlSerializer(typeof(ArrayList), types);
+				Object ds;
+				using (StreamReader sr = new StreamReader(fileName)) {
+					XmlSerializer serializer =
+						new XmlSerializer(typeof(ArrayList), types);
 
-				//StreamReaderとXmlReaderから目次BESを読み込んでデシリアライズして、型変換も行う。
-				Object ds = serializer.Deserialize(sr);
+					//StreamReaderとXmlReaderから目次BESを読み込んでデシリアライズして、型変換も行う。
+					ds = serializer.Deserialize(sr);
 
-				//Streamクローズ
-				sr.Close();
-				sr.Dispose();
+					//Streamクローズ
+					sr.Close();
+				}
 
 				ArrayList list = new ArrayList();
 				list = (ArrayList)ds;
