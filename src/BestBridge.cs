@@ -148,9 +148,6 @@ namespace qualalor
 					// the header.
 					sw.Write("\n%BEST%" + BEST_VERSION + "\n");
 					serializer.Serialize(sw, added);
-
-					//閉じる
-					sw.Close();
 				}
 			}
 			catch {
@@ -391,9 +388,6 @@ namespace qualalor
 
 					//StreamReaderとXmlReaderから目次BESを読み込んでデシリアライズして、型変換も行う。
 					ds = serializer.Deserialize(sr);
-
-					//Streamクローズ
-					sr.Close();
 				}
 
 				ArrayList list = new ArrayList();
