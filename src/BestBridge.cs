@@ -1985,16 +1985,16 @@ namespace qualalor
 								// なんか処理が長くなってしまったが、変換ミスが多く出ていたので
 								// これがきちんと動けば問題が除去されているはず。
 								string[] retArr = (ret ?? string.Empty).Split('\t');
+								int index;
 								int danraku;
 								int bunsetu;
-								int belength_count;
 								if (4 <= retArr.Length
-									&& int.TryParse(retArr[0], out danraku)
-									&& int.TryParse(retArr[1], out bunsetu)
-									&& int.TryParse(retArr[2], out belength_count)) {
+									&& int.TryParse(retArr[0], out index)
+									&& int.TryParse(retArr[1], out danraku)
+									&& int.TryParse(retArr[2], out bunsetu)) {
 									string str = retArr[3];
 									
-									ChangeTransGenbun(danraku, bunsetu, belength_count, str);
+									ChangeTransGenbun(index, danraku, bunsetu, str);
 								}
 								// "ok" is sent whether or not the fields parsed or the update was
 								// accepted.
