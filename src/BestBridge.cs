@@ -1939,15 +1939,15 @@ namespace qualalor
 		}
 		
 		public static void Proc_Exited(object sender, System.EventArgs e) {
-			// Clears the companion state so the next ShowGenbun starts a new process. 0x65A1
-			// equals BEST_CLOSEGENBUN and is sent to every running Beswin main window.
+			// Clears the companion state so the next ShowGenbun starts a new process.
+			// BEST_CLOSEGENBUN is sent to every running Beswin main window.
 			BesWnd = IntPtr.Zero;
 			isGenbunShow = false;
 			isGenbunStop = false;
 			// BESを閉じる
 			foreach (System.Diagnostics.Process p in Process.GetProcessesByName("Beswin")) {
 				// 終了間際に送信する
-				WinAPI.SendMessage(p.MainWindowHandle, 0x65A1, 0, 0);
+				WinAPI.SendMessage(p.MainWindowHandle, BEST_CLOSEGENBUN, 0, 0);
 			}
 		}
 		

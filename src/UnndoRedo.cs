@@ -17,7 +17,7 @@ namespace qualalor
 			int target_num = -1;
 			// Only the first 30 entries of TransData are searched, and the first one whose hWnd
 			// matches is used.
-			for (int i = 0; i < 30; i++)
+			for (int i = 0; i < Class1.MAX_CHILD; i++)
 			{
 				if (hWnd == Class1.TransData[i].hWnd)
 				{
@@ -32,7 +32,7 @@ namespace qualalor
 			// When the undo stack is full, every snapshot moves down one place and the oldest, at
 			// index 0, is dropped. With undoCount at 10, n runs from 0 to 8, so slot n takes a
 			// copy of slot n + 1. Slot 9 is left for the new snapshot written below.
-			if (10 <= Class1.TransData[target_num].undoCount)
+			if (Class1.MAX_UNDO <= Class1.TransData[target_num].undoCount)
 			{
 				for (int n = 0; n < Class1.TransData[target_num].undoCount - 1; n++)
 				{
@@ -72,9 +72,9 @@ namespace qualalor
 			// goes from 10 to 11 and back to 10, so the new snapshot overwrites index 9, the slot
 			// freed by the shift.
 			Class1.TransData[target_num].undoCount++;
-			if (10 < Class1.TransData[target_num].undoCount)
+			if (Class1.MAX_UNDO < Class1.TransData[target_num].undoCount)
 			{
-				Class1.TransData[target_num].undoCount = 10;
+				Class1.TransData[target_num].undoCount = Class1.MAX_UNDO;
 			}
 			// Clearing the target slot first removes whatever an earlier push left there, since
 			// cancel and undo only move the count.
@@ -112,7 +112,7 @@ namespace qualalor
 		public static int AddTransRedo(IntPtr hWnd)
 		{
 			int target_num = -1;
-			for (int i = 0; i < 30; i++)
+			for (int i = 0; i < Class1.MAX_CHILD; i++)
 			{
 				if (hWnd == Class1.TransData[i].hWnd)
 				{
@@ -126,7 +126,7 @@ namespace qualalor
 			}
 			// Same shift-and-drop rule as the undo stack. When the redo stack already holds 10
 			// entries, the oldest is discarded.
-			if (10 <= Class1.TransData[target_num].redoCount)
+			if (Class1.MAX_UNDO <= Class1.TransData[target_num].redoCount)
 			{
 				for (int n = 0; n < Class1.TransData[target_num].redoCount - 1; n++)
 				{
@@ -159,9 +159,9 @@ namespace qualalor
 			// redoCount is capped at 10 in the same way, so a push onto a full stack writes to
 			// index 9.
 			Class1.TransData[target_num].redoCount++;
-			if (10 < Class1.TransData[target_num].redoCount)
+			if (Class1.MAX_UNDO < Class1.TransData[target_num].redoCount)
 			{
-				Class1.TransData[target_num].redoCount = 10;
+				Class1.TransData[target_num].redoCount = Class1.MAX_UNDO;
 			}
 			int cnt = Class1.TransData[target_num].redoCount - 1;
 			Class1.TransData[target_num].redoData[cnt].GenRec.Clear();
@@ -195,7 +195,7 @@ namespace qualalor
 		public static int DoTransUndo(IntPtr hWnd)
 		{
 			int target_num = -1;
-			for (int i = 0; i < 30; i++)
+			for (int i = 0; i < Class1.MAX_CHILD; i++)
 			{
 				if (hWnd == Class1.TransData[i].hWnd)
 				{
@@ -253,7 +253,7 @@ namespace qualalor
 		public static int DoTransRedo(IntPtr hWnd)
 		{
 			int target_num = -1;
-			for (int i = 0; i < 30; i++)
+			for (int i = 0; i < Class1.MAX_CHILD; i++)
 			{
 				if (hWnd == Class1.TransData[i].hWnd)
 				{
@@ -309,7 +309,7 @@ namespace qualalor
 		public static int CancelTransUndo(IntPtr hWnd)
 		{
 			int target_num = -1;
-			for (int i = 0; i < 30; i++)
+			for (int i = 0; i < Class1.MAX_CHILD; i++)
 			{
 				if (hWnd == Class1.TransData[i].hWnd)
 				{
@@ -348,7 +348,7 @@ namespace qualalor
 		public static int CancelTransRedo(IntPtr hWnd)
 		{
 			int target_num = -1;
-			for (int i = 0; i < 30; i++)
+			for (int i = 0; i < Class1.MAX_CHILD; i++)
 			{
 				if (hWnd == Class1.TransData[i].hWnd)
 				{
@@ -387,7 +387,7 @@ namespace qualalor
 		public static int ClearAllUndo(IntPtr hWnd)
 		{
 			int target_num = -1;
-			for (int i = 0; i < 30; i++)
+			for (int i = 0; i < Class1.MAX_CHILD; i++)
 			{
 				if (hWnd == Class1.TransData[i].hWnd)
 				{
@@ -399,7 +399,7 @@ namespace qualalor
 			{
 				return -1;
 			}
-			for (int j = 0; j < 10; j++)
+			for (int j = 0; j < Class1.MAX_UNDO; j++)
 			{
 				Class1.TransData[target_num].undoData[j].GenRec.Clear();
 				Class1.TransData[target_num].undoData[j].WakRec.Clear();
@@ -427,7 +427,7 @@ namespace qualalor
 		public static int ClearAllRedo(IntPtr hWnd)
 		{
 			int target_num = -1;
-			for (int i = 0; i < 30; i++)
+			for (int i = 0; i < Class1.MAX_CHILD; i++)
 			{
 				if (hWnd == Class1.TransData[i].hWnd)
 				{
@@ -439,7 +439,7 @@ namespace qualalor
 			{
 				return -1;
 			}
-			for (int j = 0; j < 10; j++)
+			for (int j = 0; j < Class1.MAX_UNDO; j++)
 			{
 				Class1.TransData[target_num].redoData[j].GenRec.Clear();
 				Class1.TransData[target_num].redoData[j].WakRec.Clear();
