@@ -310,7 +310,7 @@ namespace qualalor
 				Type[] types =
 					new Type[] {typeof(FileInfo), typeof(TxtFile), typeof(WakFile), typeof(WakbFile)};
 
-				ArrayList items = new ArrayList();
+				ArrayList items;
 				
 				// XmlDocumentを作成
 				XmlDocument doc = new XmlDocument();
@@ -390,12 +390,10 @@ namespace qualalor
 					ds = serializer.Deserialize(sr);
 				}
 
-				ArrayList list = new ArrayList();
-				list = (ArrayList)ds;
-				List<string> work = new List<string>();
+				ArrayList list = (ArrayList)ds;
 				
 				if (3 <= list.Count) {
-					work = ((WakFile)list[2]).File;
+					List<string> work = ((WakFile)list[2]).File;
 					if (1 <= work.Count) {
 						Rec = work[0];
 					}
@@ -1632,7 +1630,7 @@ namespace qualalor
 						+ " ai:" + ai.ToString()
 						+ " itai:" + itai.ToString()
 						+ " edit:" + edit.ToString()
-						+ " hwnd:" + ((IntPtr)BesWnd).ToInt64().ToString();
+						+ " hwnd:" + BesWnd.ToInt64().ToString();
 						
 					psInfo.ErrorDialog = true;			// true の場合、コンポーネントによってファイルの起動に失敗した理由を説明しているダイアログ ボックスが表示される
 						
