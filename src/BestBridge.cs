@@ -1319,7 +1319,7 @@ namespace qualalor
 		/// <param name="BESTNamePtr">BESTファイル名</param>
 		/// <returns>成功:一時BESXファイルのパス、失敗:IntPtr.Zero</returns>
 		public static IntPtr OpenBEST(IntPtr BESTNamePtr) {
-			string stringBuilder = string.Empty;
+			string besxFileName = string.Empty;
 			// The claimed slot keeps a zero hWnd; OpenMainWnd binds the window later by matching
 			// BESTFileName.
 			int idx = InitTransData(IntPtr.Zero, 1);
@@ -1342,7 +1342,7 @@ namespace qualalor
 				TransData[idx].BESTFileName = bestPath;
 
 				// BESTファイルを解凍して文字列を取得する
-				int err = BESTLoad(bestPath, true, ref stringBuilder, ref TransData[idx].GenRec, ref TransData[idx].WakRec, ref TransData[idx].WakbRec, ref TransData[idx].fileInfo);
+				int err = BESTLoad(bestPath, true, ref besxFileName, ref TransData[idx].GenRec, ref TransData[idx].WakRec, ref TransData[idx].WakbRec, ref TransData[idx].fileInfo);
 				
 				if (0 > err) {
 					// A failure clears every slot, including those of windows already open.
@@ -1396,7 +1396,7 @@ namespace qualalor
 			if (besxHandle.IsAllocated) {
 				besxHandle.Free();
 			}
-			besxHandle = GCHandle.Alloc(stringBuilder, GCHandleType.Pinned);
+			besxHandle = GCHandle.Alloc(besxFileName, GCHandleType.Pinned);
 			// The string is the temporary .~besx path when the file had a %BESX% section, and
 			// empty otherwise. Pinning keeps its address fixed for the caller until the next call.
 			return besxHandle.AddrOfPinnedObject();
