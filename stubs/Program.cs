@@ -10,8 +10,10 @@ namespace qualalor
 	{
 		static void Main(string[] args) {
 			Console.WriteLine("TTBGenbun " + string.Join(" ", args));
-			while (true) {
-				using (var pipeServer = new NamedPipeServerStream("ttbpipe2", PipeDirection.InOut, 1)) {
+			// One server for the whole run, so that a client that connects while another is served
+			// waits and is served next.
+			using (var pipeServer = new NamedPipeServerStream("ttbpipe2", PipeDirection.InOut, 1)) {
+				while (true) {
 					pipeServer.WaitForConnection();
 					var ss = new StreamString(pipeServer);
 					string msg = ss.ReadString();
@@ -24,6 +26,7 @@ namespace qualalor
 					if ("close" == msg) {
 						return;
 					}
+					pipeServer.Disconnect();
 				}
 			}
 		}
