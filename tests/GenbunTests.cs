@@ -21,6 +21,9 @@ public class GenbunTests
 		Assert.Equal(1, BestBridge.FocusGenbun());
 		Assert.Equal(1, BestBridge.CheckMainWnd(Wnd));
 		Assert.Equal(-1, Show(Wnd));
+		BestBridge.SetStopGenbun(false);
+		BestBridge.TopmostWnd();
+		Assert.Equal(0, Show(Wnd));
 
 		BestBridge.SetStopGenbun(false);
 		Assert.Equal(-2, Show((IntPtr)402));
